@@ -1,0 +1,9 @@
+namespace torneTec.HostCoreServer.LayoutEngine
+{
+	internal abstract class PropertyGridEntryBase
+	{
+		protected PropertyGridEntryBase()
+		{
+		}
+	}
+}

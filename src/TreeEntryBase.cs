@@ -1,0 +1,11 @@
+using torneTec.HostCoreServer.DataModel;
+
+namespace torneTec.HostCoreServer.LayoutEngine
+{
+	internal abstract class TreeEntryBase
+	{
+		protected TreeEntryBase()
+		{
+		}
+	}
+}
