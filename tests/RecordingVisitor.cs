@@ -18,6 +18,8 @@ namespace Tests
 
         public List<ICategoryDefinition> Categories { get; } = new List<ICategoryDefinition>();
 
+        public List<IPropertyDefintion> Properties { get; } = new List<IPropertyDefintion>();
+
         public void VisitTreeItem(ITreeItemDefinition treeItemDef)
         {
             TreeItems.Add(treeItemDef);
@@ -42,6 +44,7 @@ namespace Tests
 
         public void VisitProperty(IPropertyDefintion propertyDef)
         {
+            Properties.Add(propertyDef);
             Calls.Add(propertyDef.WorkingValue.Name + "=" + propertyDef.WorkingValue.Value);
         }
 
@@ -51,9 +54,9 @@ namespace Tests
         }
 
         /// <summary>
-        /// Applies the layout's tree to working copies of the contexts and returns the calls.
+        /// Applies the layout's tree to working copies of the contexts.
         /// </summary>
-        public static List<string> Apply(string layoutFile, string treeName, params ConsistentNode[] contexts)
+        public static RecordingVisitor Apply(string layoutFile, string treeName, params ConsistentNode[] contexts)
         {
             Dictionary<string, IWorkingElement> data = new Dictionary<string, IWorkingElement>();
             foreach (ConsistentNode context in contexts)
@@ -62,7 +65,7 @@ namespace Tests
             }
             RecordingVisitor visitor = new RecordingVisitor();
             new LayoutCreator(layoutFile, treeName).ApplyLayout(data, visitor);
-            return visitor.Calls;
+            return visitor;
         }
     }
 }

@@ -547,7 +547,8 @@ namespace torneTec.HostCoreServer.LayoutEngine
 
 		private static MethodInfo GetCustomStringModifier(CustomActionSource customAction)
 		{
-			return null;
+			Type modifierType = customAction.TypeName == null ? null : Type.GetType(customAction.TypeName);
+			return modifierType == null ? null : modifierType.GetMethod(customAction.ActionId, BindingFlags.Public | BindingFlags.Static);
 		}
 
 		#region DataModel Resolution

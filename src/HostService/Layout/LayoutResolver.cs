@@ -301,6 +301,12 @@ namespace torneTec.HostCoreServer.LayoutEngine
                     currentElement.SubElements.Add(categoryDefinition);
                     currentElement = categoryDefinition;
                 }
+                else if (categoryDefinition != currentElement)
+                {
+                    // merged with a sibling category: its properties go into it
+                    bAddedCategoryDefintion = true;
+                    currentElement = categoryDefinition;
+                }
                 variableManager.Pop();
             }
 
