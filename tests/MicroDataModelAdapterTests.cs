@@ -1,0 +1,39 @@
+using System.Linq;
+using torneTec.HostCoreServer;
+using torneTec.HostCoreServer.Data;
+using torneTec.HostCoreServer.MicroDataModelAdapter;
+using torneTec.HostCoreServer.PluginIOFunctionLibrary;
+using Xunit;
+
+namespace Tests
+{
+    public class MicroDataModelAdapterTests
+    {
+        [Fact]
+        public void GetStructuredDataGivesTheTableLayoutOfTheBlock()
+        {
+            PluginFunctionBlock block = FunctionBlocks.Create("Supply", "Voltage Source", "Out", "Sense");
+            block.FunctionPorts.Add(new ConsistentNode("Enable")).Add(new ConsistentValue("Active", true));
+
+            NodeElement table = new Adapter(block).GetStructuredData();
+
+            Assert.Equal("Supply", table.Name);
+            Assert.Equal(new[] { "SignalPorts", "FunctionPorts", "FunctionParameters", "Type" }, table.Select(element => element.Name));
+            Assert.Equal(new[] { "Out: Kind=Signal, Current=0.5", "Sense: Kind=Signal, Current=0.5" }, table.GetItem<NodeElement>(0).Select(Describe));
+            Assert.Equal(new[] { "Enable: Active=True" }, table.GetItem<NodeElement>(1).Select(Describe));
+            Assert.Equal(new[] { "Voltage=12.5", "Mode=1", "Rating=60" }, table.GetItem<NodeElement>(2).Select(Describe));
+            Assert.Equal("Voltage Source", table.GetItem<ValueElement<string>>(3).Value);
+            Assert.Equal(new[] { ConfigurationStatus.Open, ConfigurationStatus.Running, ConfigurationStatus.Loaded }, block.StatusChanges);
+        }
+
+        private static string Describe(Element element)
+        {
+            NodeElement node = element as NodeElement;
+            if (node == null)
+            {
+                return element.Name + "=" + ((ValueElement<string>)element).Value;
+            }
+            return node.Name + ": " + string.Join(", ", node.Select(Describe));
+        }
+    }
+}
