@@ -75,6 +75,7 @@ namespace torneTec.HostCoreServer.DataAccess.SignalChainAdapter
             this.management.RegisterProperty("Hardware", hardware, this);
             this.management.RegisterProperty("Functions", functions, this);
             this.management.RegisterTree("SignalChain", tree);
+            this.systemConfiguration.TreesChanged += TreesChanged;
         }
 
 

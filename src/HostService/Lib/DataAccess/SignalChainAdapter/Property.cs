@@ -25,7 +25,10 @@ namespace torneTec.HostCoreServer.DataAccess.SignalChainAdapter
 
         public IEnumerable<object> GetValues(IEnumerable<IEntityBase> keys)
         {
-            throw new Exception("The method or operation is not implemented.");
+            List<object> values = new List<object>();
+            foreach (IEntityBase key in keys)
+                values.Add(this[key]);
+            return values;
         }
 
 
@@ -36,7 +39,8 @@ namespace torneTec.HostCoreServer.DataAccess.SignalChainAdapter
 
         public void SetValues(IEnumerable<KeyValuePair<IEntityBase, object>> data)
         {
-            throw new Exception("The method or operation is not implemented.");
+            foreach (KeyValuePair<IEntityBase, object> pair in data)
+                this[pair.Key] = pair.Value;
         }
 
 
