@@ -239,6 +239,20 @@ namespace Tests
         }
 
         [Fact]
+        public void PropertyWritesAndReadsValuesByEntity()
+        {
+            Property property = new Property();
+            IEntityBase first = service.CreateEntity();
+            IEntityBase second = service.CreateEntity();
+
+            property.SetValues(new[] { new KeyValuePair<IEntityBase, object>(first, "a"), new KeyValuePair<IEntityBase, object>(second, 2) });
+
+            Assert.Equal(new object[] { 2, "a" }, property.GetValues(new[] { second, first }));
+            Assert.True(property.IsAvailable(first));
+            Assert.False(property.IsAvailable(service.CreateEntity()));
+        }
+
+        [Fact]
         public void EntitiesAreNotCreatedOrDeletedThroughTheAdapter()
         {
             SignalChainAdapter adapter = CreateAdapter();
