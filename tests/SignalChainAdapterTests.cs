@@ -130,6 +130,7 @@ namespace Tests
             Assert.Equal(new[] { entities.Skip(2).Take(1) }, service.Properties["DevicePorts"].GetValues(new[] { root }));
             Assert.Equal(new[] { entities.Skip(3).Take(1) }, service.Properties["ModelPorts"].GetValues(new[] { root }));
             Assert.Equal(new[] { entities.Skip(4) }, service.Properties["Hardware"].GetValues(new[] { root }));
+            Assert.Same(adapter, service.Adapters.Single());
             Assert.Same(adapter, service.GetAdapter(entities[0]));
 
             Assert.Equal("Supply A(SignalPorts(Out(Signal Port Name=Out, Limit=, Current=0.5), Sense(Signal Port Name=Sense, Limit=, Current=0.5)), " +
