@@ -1,4 +1,6 @@
+using System.Linq;
 using torneTec.HostCoreServer;
+using torneTec.HostCoreServer.Data;
 using torneTec.HostCoreServer.IOFunctionLibrary;
 using torneTec.HostCoreServer.PluginIOFunctionLibrary;
 using torneTec.HostCoreServer.SystemConfiguration;
@@ -24,6 +26,19 @@ namespace Tests
                 port.Properties.Add(new ConsistentValue("Current", 0.5) { Unit = "A", Range = new MinMaxDoubleRange(0, 2) });
             }
             return block;
+        }
+
+        /// <summary>
+        /// Writes a micro data model element as "Name(child, child)" or "Name=Value".
+        /// </summary>
+        public static string Describe(Element element)
+        {
+            NodeElement node = element as NodeElement;
+            if (node == null)
+            {
+                return element.Name + "=" + ((ValueElement<string>)element).Value;
+            }
+            return node.Name + "(" + string.Join(", ", node.Select(Describe)) + ")";
         }
     }
 }

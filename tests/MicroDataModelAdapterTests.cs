@@ -19,21 +19,12 @@ namespace Tests
 
             Assert.Equal("Supply", table.Name);
             Assert.Equal(new[] { "SignalPorts", "FunctionPorts", "FunctionParameters", "Type" }, table.Select(element => element.Name));
-            Assert.Equal(new[] { "Out: Kind=Signal, Current=0.5", "Sense: Kind=Signal, Current=0.5" }, table.GetItem<NodeElement>(0).Select(Describe));
-            Assert.Equal(new[] { "Enable: Active=True" }, table.GetItem<NodeElement>(1).Select(Describe));
-            Assert.Equal(new[] { "Voltage=12.5", "Mode=1", "Rating=60" }, table.GetItem<NodeElement>(2).Select(Describe));
+            Assert.Equal(new[] { "Out(Kind=Signal, Current=0.5)", "Sense(Kind=Signal, Current=0.5)" }, table.GetItem<NodeElement>(0).Select(FunctionBlocks.Describe));
+            Assert.Equal(new[] { "Enable(Active=True)" }, table.GetItem<NodeElement>(1).Select(FunctionBlocks.Describe));
+            Assert.Equal(new[] { "Voltage=12.5", "Mode=1", "Rating=60" }, table.GetItem<NodeElement>(2).Select(FunctionBlocks.Describe));
             Assert.Equal("Voltage Source", table.GetItem<ValueElement<string>>(3).Value);
             Assert.Equal(new[] { ConfigurationStatus.Open, ConfigurationStatus.Running, ConfigurationStatus.Loaded }, block.StatusChanges);
         }
 
-        private static string Describe(Element element)
-        {
-            NodeElement node = element as NodeElement;
-            if (node == null)
-            {
-                return element.Name + "=" + ((ValueElement<string>)element).Value;
-            }
-            return node.Name + ": " + string.Join(", ", node.Select(Describe));
-        }
     }
 }

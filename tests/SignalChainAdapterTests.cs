@@ -89,16 +89,6 @@ namespace Tests
             return service.Properties[property].GetValues(service.Trees["SignalChain"].GetChildrenForNode(node)).ToList();
         }
 
-        private static string Describe(Element element)
-        {
-            NodeElement node = element as NodeElement;
-            if (node == null)
-            {
-                return element.Name + "=" + ((ValueElement<string>)element).Value;
-            }
-            return node.Name + "(" + string.Join(", ", node.Select(Describe)) + ")";
-        }
-
         [Fact]
         public void UpdateTopologyGivesTheSignalChainOfTheConfiguration()
         {
@@ -135,10 +125,10 @@ namespace Tests
 
             Assert.Equal("Supply A(SignalPorts(Out(Signal Port Name=Out, Limit=, Current=0.5), Sense(Signal Port Name=Sense, Limit=, Current=0.5)), " +
                 "FunctionPorts(Enable(Port Name=Enable, Active=True, Delay=)), " +
-                "FunctionParameters(Voltage=12.5, Mode=1, Rating=60, Ramp=), Type=Voltage Source)", Describe((NodeElement)data[0]));
+                "FunctionParameters(Voltage=12.5, Mode=1, Rating=60, Ramp=), Type=Voltage Source)", FunctionBlocks.Describe((NodeElement)data[0]));
             Assert.Equal("Supply B(SignalPorts(Out(Signal Port Name=Out, Limit=3, Current=0.25)), " +
                 "FunctionPorts(Enable(Port Name=Enable, Active=False, Delay=5)), " +
-                "FunctionParameters(Voltage=12.5, Mode=1, Rating=60, Ramp=1.5), Type=Voltage Source)", Describe((NodeElement)data[1]));
+                "FunctionParameters(Voltage=12.5, Mode=1, Rating=60, Ramp=1.5), Type=Voltage Source)", FunctionBlocks.Describe((NodeElement)data[1]));
 
             DevicePortContract devicePort = (DevicePortContract)data[2];
             Assert.Equal(new object[] { "ECU", "Ignition", PortDisplayType.DigitalOutput, PortFunctionality.Signal, torneTec.HostCoreServer.DataAccess.DeviceTopology.DeviceType.Actuator },
