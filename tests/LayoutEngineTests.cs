@@ -94,7 +94,7 @@ namespace Tests
         {
             List<string> calls = Apply("Layouts/Getters.layout", "Getters").Calls;
 
-            Assert.Equal("+item Speed|Speed|1500|0.5|0..3000|1..8|rpm|5|1|1500 rpm", calls[0]);
+            Assert.Equal("+item Speed|Speed|1500|0.5|0..3000|1..8|rpm|5|1|1500 rpm|", calls[0]);
         }
 
         [Fact]

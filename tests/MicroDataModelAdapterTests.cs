@@ -15,7 +15,8 @@ namespace Tests
             PluginFunctionBlock block = FunctionBlocks.Create("Supply", "Voltage Source", "Out", "Sense");
             block.FunctionPorts.Add(new ConsistentNode("Enable")).Add(new ConsistentValue("Active", true));
 
-            NodeElement table = new Adapter(block).GetStructuredData();
+            Adapter adapter = new Adapter(block);
+            NodeElement table = adapter.GetStructuredData();
 
             Assert.Equal("Supply", table.Name);
             Assert.Equal(new[] { "SignalPorts", "FunctionPorts", "FunctionParameters", "Type" }, table.Select(element => element.Name));
@@ -24,6 +25,7 @@ namespace Tests
             Assert.Equal(new[] { "Voltage=12.5", "Mode=1", "Rating=60" }, table.GetItem<NodeElement>(2).Select(FunctionBlocks.Describe));
             Assert.Equal("Voltage Source", table.GetItem<ValueElement<string>>(3).Value);
             Assert.Equal(new[] { ConfigurationStatus.Open, ConfigurationStatus.Running, ConfigurationStatus.Loaded }, block.StatusChanges);
+            Assert.Equal(table.Select(FunctionBlocks.Describe), adapter.GetStructuredData().Select(FunctionBlocks.Describe));
         }
 
     }

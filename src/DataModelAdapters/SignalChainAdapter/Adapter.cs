@@ -61,6 +61,7 @@ namespace torneTec.HostCoreServer.MicroDataModelAdapter
 				break;
 			}
 
+			workingContexts.Clear();
 			foreach (KeyValuePair<string, IConsistentElement> pair in dataSource.Contexts)
 			{
 				IProxyManager proxy = ProxyManagerBase.GetProxy(pair.Value);

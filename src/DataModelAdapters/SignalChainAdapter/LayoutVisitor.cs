@@ -67,7 +67,7 @@ namespace torneTec.HostCoreServer.MicroDataModelAdapter
 			string name = (string) adapter.Translate(workingValue, TranslatableProperty.Label);
 			string valueString = translation as string;
 			if (valueString == null)
-				name = workingValue.Value.ToString();
+				valueString = workingValue.Value.ToString();
 
 			ValueElement value = new ValueElement(name, valueString);
 			buildStack.Peek().Add(value);

@@ -218,7 +218,7 @@ namespace torneTec.HostCoreServer.LayoutEngine
 	[Flags]
 	enum DisplaySwitches
 	{
-		ReadOnly = 0,
-		Hide = 1
+		ReadOnly = 1,
+		Hide = 2
 	}
 }

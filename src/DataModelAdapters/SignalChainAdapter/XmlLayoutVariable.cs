@@ -221,6 +221,7 @@ namespace torneTec.HostCoreServer.LayoutEngine
 					break;
 				case DataModelGetter.MinRangeValue:
 					workingValue = GetWorkingElement(dataModelValueVarDef.DataModelSource) as IWorkingValue;
+					if (workingValue != null)
 					{
 						IRange range = workingValue.Range;
 						if (range != null)
@@ -244,6 +245,7 @@ namespace torneTec.HostCoreServer.LayoutEngine
 					break;
 				case DataModelGetter.MaxRangeValue:
 					workingValue = GetWorkingElement(dataModelValueVarDef.DataModelSource) as IWorkingValue;
+					if (workingValue != null)
 					{
 						IRange range = workingValue.Range;
 						if (range != null)
@@ -263,7 +265,8 @@ namespace torneTec.HostCoreServer.LayoutEngine
 					break;
 				case DataModelGetter.Unit:
 					workingValue = GetWorkingElement(dataModelValueVarDef.DataModelSource) as IWorkingValue;
-					value = workingValue.Unit;
+					if (workingValue != null)
+						value = workingValue.Unit;
 					break;
 				case DataModelGetter.ChildrenCount:
 					workingNode = GetWorkingElement(dataModelValueVarDef.DataModelSource) as IWorkingNode;
@@ -512,7 +515,7 @@ namespace torneTec.HostCoreServer.LayoutEngine
 						stackLevel.Add(variable.Key, varInstance);
 					}
 					variableManager.variableStack.Push(stackLevel);
-					variableManager.stackLevelOrder[variableManager.variableStack.Count] = new List<VariableInstance>(this.stackLevelOrder[i + 1]);
+					variableManager.stackLevelOrder[variableManager.variableStack.Count] = this.stackLevelOrder[reversedVariableStack.Length - i].Select(instance => stackLevel[instance.Variable.Id]).ToList();
 				}
 			}
 			return variableManager;

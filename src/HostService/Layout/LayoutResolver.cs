@@ -419,6 +419,7 @@ namespace torneTec.HostCoreServer.LayoutEngine
                 if (propertyDefinition != null)
                 {
                     //add new property definition to category definition
+                    propertyDefinition.Parent = currentElement;
                     currentElement.SubElements.Add(propertyDefinition);
                 }
             }

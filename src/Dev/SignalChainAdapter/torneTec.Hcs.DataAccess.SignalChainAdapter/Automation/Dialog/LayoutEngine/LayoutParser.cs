@@ -105,7 +105,6 @@ namespace torneTec.HostCoreServer.LayoutEngine
                     {
                         string translationDomain = reader.ReadElementString().Trim();
                         // Ignore.
-                        reader.Skip();
                     }
 
                     if (reader.Name == "HelpFile")

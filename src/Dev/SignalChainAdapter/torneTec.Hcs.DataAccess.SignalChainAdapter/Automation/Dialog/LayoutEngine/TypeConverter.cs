@@ -40,9 +40,9 @@ namespace torneTec.HostCoreServer.SignalChainAutomation
                 {
                     // throws if value is empty or null ...
                     enumValue = Enum.Parse(enumType, (string)value);
-                    return true;
+                    return Enum.IsDefined(enumType, enumValue);
                 }
-                catch (ArgumentException)
+                catch (Exception)
                 {
                    return false; 
                 }

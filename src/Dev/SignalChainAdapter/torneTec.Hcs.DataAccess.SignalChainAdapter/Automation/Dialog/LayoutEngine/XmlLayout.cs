@@ -264,7 +264,7 @@ namespace torneTec.HostCoreServer.LayoutEngine
 
         public override string ToString()
         {
-            return "(Source = " + Source + " , path = " + Path;
+            return "(Source = " + Source + " , path = " + Path + ")";
         }
     }
 
