@@ -91,6 +91,8 @@ namespace Tests
             Assert.True(automation.SetValues(bank, Values("States", new[] { "Open", "Closed" })));
 
             Assert.Equal(new[] { 0, 1 }, bank.Parameters.GetValue("States").Value);
+            Assert.False(automation.SetValues(bank, Values("States", new[] { "Closed", "Half" })));
+            Assert.Equal(new[] { 0, 1 }, bank.Parameters.GetValue("States").Value);
         }
 
         [Fact]
@@ -121,6 +123,15 @@ namespace Tests
             Assert.False(automation.SetValues(supply, Values("Voltage", 30.0)));
 
             Assert.Equal(12.5, supply.Parameters.GetValue("Voltage").Value);
+        }
+
+        [Fact]
+        public void TreeItemWithoutRootCommitsAndCancelsNothing()
+        {
+            TreeItem loose = new TreeItem("Loose");
+
+            Assert.True(automation.SetValues(loose, Values()));
+            Assert.False(automation.SetValues(loose, Values("Slots", 12)));
         }
 
         [Fact]

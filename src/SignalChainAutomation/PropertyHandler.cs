@@ -281,14 +281,16 @@ namespace torneTec.HostCoreServer.SignalChainAutomation
 						proxy.UpdateConsistent();
 					}
 				}
-				elementHelper.Root.OnConfigurationStatusChanged(ConfigurationStatus.isWriteDone);
+				if (elementHelper.Root != null)
+					elementHelper.Root.OnConfigurationStatusChanged(ConfigurationStatus.isWriteDone);
 			}
 			return commit;
 		}
 
 		internal void Cancel()
 		{
-			elementHelper.Root.OnConfigurationStatusChanged(ConfigurationStatus.isCancel);
+			if (elementHelper.Root != null)
+				elementHelper.Root.OnConfigurationStatusChanged(ConfigurationStatus.isCancel);
 		}
 
 		private void DataModelChangedEventListener(object sender, EventArgs args)

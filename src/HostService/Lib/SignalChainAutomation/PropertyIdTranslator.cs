@@ -95,7 +95,8 @@ namespace torneTec.HostCoreServer.SignalChainAutomation
 
                 var parentPath = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName;
                 var pluginPath = Path.Combine(parentPath, "Plugins");
-                files.AddRange(Directory.GetFiles(pluginPath, PropertiesFileFilter, SearchOption.TopDirectoryOnly));
+                if (Directory.Exists(pluginPath))
+                    files.AddRange(Directory.GetFiles(pluginPath, PropertiesFileFilter, SearchOption.TopDirectoryOnly));
 
                 foreach (var file in files)
                 {
@@ -416,7 +417,7 @@ namespace torneTec.HostCoreServer.SignalChainAutomation
             {
                 if (IsVector(automationValue))
                 {
-                    return ConvertVector(automationValue, v => this.conversion.Reverse(v).FirstOrDefault());
+                    return ConvertVector(automationValue, v => this.conversion.Reverse(v).FirstOrDefault() ?? v);
                 }
                 else
                 {
@@ -451,9 +452,16 @@ namespace torneTec.HostCoreServer.SignalChainAutomation
                         var type = convertedValue.GetType();
                         result = System.Array.CreateInstance(type, array.Length);
                     }
+                    else if (convertedValue != null && !result.GetType().GetElementType().IsInstanceOfType(convertedValue))
+                    {
+                        // values of different types: keep them side by side
+                        var values = new object[array.Length];
+                        System.Array.Copy(result, values, i);
+                        result = values;
+                    }
                     result.SetValue(convertedValue, i);
                 }
-                return result;
+                return result ?? System.Array.CreateInstance(array.GetType().GetElementType(), 0);
             }
             throw new NotImplementedException();
         }
