@@ -227,6 +227,12 @@ namespace Tests
 
             Assert.Equal(new[] { second }, tree.GetChildrenForNode(root));
             Assert.False(tree.HasSiblings(second));
+
+            tree.AddEntity(second, first);
+            tree.DeleteEntity(second);
+            tree.AddEntity(root, first);
+
+            Assert.Equal(new[] { first }, tree.GetChildrenForNode(root));
         }
 
         [Fact]

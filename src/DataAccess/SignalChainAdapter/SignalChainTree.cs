@@ -39,6 +39,8 @@ namespace torneTec.HostCoreServer.DataAccess.SignalChainAdapter
 
         public void DeleteEntity(IEntityBase entity)
         {
+            foreach (var child in new List<IEntityBase>(children[entity]))
+                DeleteEntity(child);
             var parent = parents[entity];
             var parentList = parent != null ? children[parent] : topNodes;
             parentList.Remove(entity);
