@@ -141,16 +141,16 @@ namespace torneTec.HostCoreServer.DataAccess.SignalChainAdapter
         /// </summary>
         /// <param name="nodeContract">The contract with the device type value.</param>
         /// <returns>The value of the DeviceType enum.</returns>
-        private static global::torneTec.HostCoreServer.DataAccess.DeviceTopology.DeviceType ConvertToDeviceType(ConsistentNode nodeContract)
+        private static torneTec.HostCoreServer.DataAccess.DeviceTopology.DeviceType ConvertToDeviceType(ConsistentNode nodeContract)
         {
             switch (GetValueAs<torneTec.HostCoreServer.DeviceTopology.DataLayer.DeviceType>(nodeContract, DeviceType))
             {
-            case global::torneTec.HostCoreServer.DeviceTopology.DataLayer.DeviceType.Sensor:
-                return global::torneTec.HostCoreServer.DataAccess.DeviceTopology.DeviceType.Sensor;
-            case global::torneTec.HostCoreServer.DeviceTopology.DataLayer.DeviceType.Actuator:
-                return global::torneTec.HostCoreServer.DataAccess.DeviceTopology.DeviceType.Actuator;
+            case torneTec.HostCoreServer.DeviceTopology.DataLayer.DeviceType.Sensor:
+                return torneTec.HostCoreServer.DataAccess.DeviceTopology.DeviceType.Sensor;
+            case torneTec.HostCoreServer.DeviceTopology.DataLayer.DeviceType.Actuator:
+                return torneTec.HostCoreServer.DataAccess.DeviceTopology.DeviceType.Actuator;
             default:
-                return global::torneTec.HostCoreServer.DataAccess.DeviceTopology.DeviceType.Sensor;
+                return torneTec.HostCoreServer.DataAccess.DeviceTopology.DeviceType.Sensor;
             }
         }
 
@@ -403,10 +403,9 @@ namespace torneTec.HostCoreServer.DataAccess.SignalChainAdapter
         private static string GetConnectorPins(IChannel ch)
         {
 
-            IEnumerable<string> r2 = ch.Pins.Select(pin => pin.Name).Select(pinName => pinName.Split(',')).ToLookup(pinName => pinName[0], pinName => pinName[1]).Select(group => string.Format("{0}({1})", group.Key, group.Join(", ")));
+            IEnumerable<string> connectorPins = ch.Pins.Select(pin => pin.Name).Select(pinName => pinName.Split(',')).ToLookup(pinNameParts => pinNameParts[0], pinNameParts => pinNameParts[1]).Select(group => string.Format("{0}({1})", group.Key, group.Join(", ")));
 
-            var result = r2.Join(", ");
-            return result;
+            return connectorPins.Join(", ");
         }
 
 
@@ -418,7 +417,7 @@ namespace torneTec.HostCoreServer.DataAccess.SignalChainAdapter
         /// <param name="req">The central container for all hardware requirements.</param>
         /// <param name="dcch">The data contract for the found signal element path and its blocks</param>
         /// <param name="tiChannel">The current processed channel.</param>
-        private void GetSignalPortAndFunctionData(IHwResourceManagement hwrm, IHwRequirements req, global::torneTec.HostCoreServer.DataAccess.HardwareTopology.HIL.Channel dcch, ITreeItem tiChannel)
+        private void GetSignalPortAndFunctionData(IHwResourceManagement hwrm, IHwRequirements req, torneTec.HostCoreServer.DataAccess.HardwareTopology.HIL.Channel dcch, ITreeItem tiChannel)
         {
             IChannelRequest cr = hwrm.GetMappedRequest(tiChannel);
             dcch.SignalPort = string.Empty;
@@ -461,12 +460,12 @@ namespace torneTec.HostCoreServer.DataAccess.SignalChainAdapter
         }
 
 
-        /// <summery>
+        /// <summary>
         /// Gets the neccessary data for the london board for the given channel.
-        /// </summery>
+        /// </summary>
         /// <param name="dcch">The data contract with all necessary data.</param>
         /// <param name="tiChannel">The current channel.</param>
-        private static void GetLondonData(global::torneTec.HostCoreServer.DataAccess.HardwareTopology.HIL.Channel dcch, ITreeItem tiChannel)
+        private static void GetLondonData(torneTec.HostCoreServer.DataAccess.HardwareTopology.HIL.Channel dcch, ITreeItem tiChannel)
         {
             ITreeItem group = tiChannel.Parent;
             if (group != null)
@@ -498,13 +497,13 @@ namespace torneTec.HostCoreServer.DataAccess.SignalChainAdapter
         }
 
 
-        /// <summery>
+        /// <summary>
         /// Gets the neccessary data of flexible boards for the given channel.
-        /// </summery>
+        /// </summary>
         /// <param name="dcch">The data contract with all necessary data.</param>
         /// <param name="tiChannel">The current channel.</param>
         /// <param name="moduleId">The module interface with all informations of its position.</param>
-        private static void GetHighFlexData(global::torneTec.HostCoreServer.DataAccess.HardwareTopology.HIL.Channel dcch, ITreeItem tiChannel, IModuleId moduleId)
+        private static void GetHighFlexData(torneTec.HostCoreServer.DataAccess.HardwareTopology.HIL.Channel dcch, ITreeItem tiChannel, IModuleId moduleId)
         {
             switch (moduleId.ModulePosition.DSNumber)
             {
@@ -560,7 +559,7 @@ namespace torneTec.HostCoreServer.DataAccess.SignalChainAdapter
         /// <returns>A data contract for the hardware channel.</returns>
         private IEntityBase GetChannel(IHwResourceManagement hwrm, IHwRequirements req, IChannel ch)
         {
-            var dcch = new global::torneTec.HostCoreServer.DataAccess.HardwareTopology.HIL.Channel();
+            var dcch = new torneTec.HostCoreServer.DataAccess.HardwareTopology.HIL.Channel();
             var tiChannel = (ITreeItem)ch;
             var moduleId = (IModuleId)ch;
             dcch.ConnectorPins = GetConnectorPins(ch);
@@ -604,7 +603,7 @@ namespace torneTec.HostCoreServer.DataAccess.SignalChainAdapter
             {
                 // Fill data set with all required properties
                 ConsistentNode pinContract = CreateDevicePinContract();
-                if (systemConfiguration.IsPartOfConfiguration(p) && ((global::torneTec.HostCoreServer.DeviceTopology.DevicePort)p).FillDataSet(pinContract))
+                if (systemConfiguration.IsPartOfConfiguration(p) && ((torneTec.HostCoreServer.DeviceTopology.DevicePort)p).FillDataSet(pinContract))
                 {
                     DevicePort devicePort = FillDevicePortContract(p, pinContract);
                     var devicePortId = CreateIdAndSetData(devicePort);
@@ -658,18 +657,18 @@ namespace torneTec.HostCoreServer.DataAccess.SignalChainAdapter
         /// </summary>
         /// <param name="blockType">The block type of the model port.</param>
         /// <returns>The block type of the contract.</returns>
-        private static global::torneTec.HostCoreServer.DataAccess.ModelTopology.ModelBlockType GetModelBlockType(global::torneTec.HostCoreServer.ModelSupport.ModelBlockType blockType)
+        private static torneTec.HostCoreServer.DataAccess.ModelTopology.ModelBlockType GetModelBlockType(torneTec.HostCoreServer.ModelSupport.ModelBlockType blockType)
         {
             switch (blockType)
             {
-            case global::torneTec.HostCoreServer.ModelSupport.ModelBlockType.DataInport:
-                return global::torneTec.HostCoreServer.DataAccess.ModelTopology.ModelBlockType.DataInport;
-            case global::torneTec.HostCoreServer.ModelSupport.ModelBlockType.DataOutport:
-                return global::torneTec.HostCoreServer.DataAccess.ModelTopology.ModelBlockType.DataOutport;
-            case global::torneTec.HostCoreServer.ModelSupport.ModelBlockType.EventPort:
-                return global::torneTec.HostCoreServer.DataAccess.ModelTopology.ModelBlockType.EventPort;
+            case torneTec.HostCoreServer.ModelSupport.ModelBlockType.DataInport:
+                return torneTec.HostCoreServer.DataAccess.ModelTopology.ModelBlockType.DataInport;
+            case torneTec.HostCoreServer.ModelSupport.ModelBlockType.DataOutport:
+                return torneTec.HostCoreServer.DataAccess.ModelTopology.ModelBlockType.DataOutport;
+            case torneTec.HostCoreServer.ModelSupport.ModelBlockType.EventPort:
+                return torneTec.HostCoreServer.DataAccess.ModelTopology.ModelBlockType.EventPort;
             default:
-                return global::torneTec.HostCoreServer.DataAccess.ModelTopology.ModelBlockType.Unknown;
+                return torneTec.HostCoreServer.DataAccess.ModelTopology.ModelBlockType.Unknown;
             }
         }
 
@@ -758,10 +757,10 @@ namespace torneTec.HostCoreServer.DataAccess.SignalChainAdapter
         /// </summary>
         /// <param name="functionGroups">A block collection to get all function group informations.</param>
         /// <returns>The signal and function port names and the functions grouped by their type.</returns>
-        private global::torneTec.HostCoreServer.Collections.Tuple<List<string>, List<string>, Dictionary<string, List<NodeElement>>> PrepareSignalAndFunctionPorts(IBlockCollection functionGroups)
+        private torneTec.HostCoreServer.Collections.Tuple<List<string>, List<string>, Dictionary<string, List<NodeElement>>> PrepareSignalAndFunctionPorts(IBlockCollection functionGroups)
         {
-            IEnumerable<string> allSignalPorts = System.Linq.Enumerable.Empty<string>();
-            IEnumerable<string> allFunctionPorts = System.Linq.Enumerable.Empty<string>();
+            IEnumerable<string> allSignalPorts = Enumerable.Empty<string>();
+            IEnumerable<string> allFunctionPorts = Enumerable.Empty<string>();
             var typeNames = new Dictionary<string, List<NodeElement>>();
 
             var equalitycomparer = EqualityComparer<string>.Default;
@@ -773,7 +772,7 @@ namespace torneTec.HostCoreServer.DataAccess.SignalChainAdapter
                     try
                     {
                         // Create micro data model node from given block
-                        var currB = new global::torneTec.HostCoreServer.MicroDataModelAdapter.Adapter(ib).GetStructuredData();
+                        var currB = new torneTec.HostCoreServer.MicroDataModelAdapter.Adapter(ib).GetStructuredData();
 
                         // Join all blocks with the same type.
                         string typeName = currB.GetItem<ValueElement<string>>(3).Value;
@@ -801,7 +800,7 @@ namespace torneTec.HostCoreServer.DataAccess.SignalChainAdapter
                     }
                 }
             }
-            return global::torneTec.HostCoreServer.Collections.Tuple.Create(new List<string>(allSignalPorts.Distinct(equalitycomparer)), new List<string>(allFunctionPorts.Distinct(equalitycomparer)), typeNames);
+            return torneTec.HostCoreServer.Collections.Tuple.Create(new List<string>(allSignalPorts.Distinct(equalitycomparer)), new List<string>(allFunctionPorts.Distinct(equalitycomparer)), typeNames);
         }
 
 
@@ -1023,21 +1022,21 @@ namespace torneTec.HostCoreServer.DataAccess.SignalChainAdapter
         {
             ISystemConfigurationComponent fg = systemConfiguration.GetComponent(ComponentType.FunctionGroups);
             IBlockCollection dblocks = systemConfiguration.GetBlockCollection(fg);
-            global::torneTec.HostCoreServer.Collections.Tuple<List<string>, List<string>, Dictionary<string, List<NodeElement>>> sortOrder = PrepareSignalAndFunctionPorts(dblocks);
+            torneTec.HostCoreServer.Collections.Tuple<List<string>, List<string>, Dictionary<string, List<NodeElement>>> sortOrder = PrepareSignalAndFunctionPorts(dblocks);
 
             var functions = new List<IEntityBase>();
             this.functions[signalChainId] = functions;
 
             foreach (List<NodeElement> typeList in sortOrder.Value3.Values)
             {
-                IEnumerable<string> distinctFunctionPorts = typeList.SelectMany(node => node.GetItem<NodeElement>(2)).Select(node => node.Name).Distinct().ToList();
+                IEnumerable<string> distinctFunctionParameters = typeList.SelectMany(node => node.GetItem<NodeElement>(2)).Select(node => node.Name).Distinct().ToList();
 
                 foreach (NodeElement type in typeList)
                 {
-                    NodeElement tmp = type.GetItem<NodeElement>(2);
-                    IEnumerable<string> tmpNames = tmp.Select(item => item.Name);
+                    NodeElement parameters = type.GetItem<NodeElement>(2);
+                    IEnumerable<string> parameterNames = parameters.Select(item => item.Name);
 
-                    IEnumerable<Element> functionParameters = distinctFunctionPorts.Select(name => !tmpNames.Contains(name) ? new ValueElement<string>(name, "") : tmp[name]);
+                    IEnumerable<Element> functionParameters = distinctFunctionParameters.Select(name => !parameterNames.Contains(name) ? new ValueElement<string>(name, "") : parameters[name]);
 
                     var block = new NodeElement(type.Name, new Element[]
                                                     {
