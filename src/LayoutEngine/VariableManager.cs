@@ -231,8 +231,7 @@ namespace torneTec.HostCoreServer.LayoutEngine
 							MinMaxDoubleRange minMaxDoubleRange = range as MinMaxDoubleRange;
 							if (minMaxDoubleRange != null)
 							{
-								double doubleValue = minMaxDoubleRange.MinValue;
-								value = doubleValue.ToString();
+								value = minMaxDoubleRange.MinValue.ToString();
 							}
 							else if (range.GetType().IsGenericType &&
 								range.GetType().GetGenericTypeDefinition() == typeof(MinMaxRange<>))
@@ -257,8 +256,8 @@ namespace torneTec.HostCoreServer.LayoutEngine
 							else if (range.GetType().IsGenericType &&
 								range.GetType().GetGenericTypeDefinition() == typeof(MinMaxRange<>))
 							{
-								PropertyInfo pInfoMin = range.GetType().GetProperty(maxValue);
-								value = pInfoMin.GetValue(range, null).ToString();
+								PropertyInfo pInfoMax = range.GetType().GetProperty(maxValue);
+								value = pInfoMax.GetValue(range, null).ToString();
 							}
 						}
 					}
@@ -272,8 +271,7 @@ namespace torneTec.HostCoreServer.LayoutEngine
 					workingNode = GetWorkingElement(dataModelValueVarDef.DataModelSource) as IWorkingNode;
 					if (workingNode != null)
 					{
-						int count = workingNode.Count;
-						value = count.ToString();
+						value = workingNode.Count.ToString();
 					}
 					break;
 				case DataModelGetter.SortingValue:
@@ -288,7 +286,6 @@ namespace torneTec.HostCoreServer.LayoutEngine
 						{
 							value = string.Empty;
 						}
-						workingValue = workingElement as IWorkingValue;
 					}
 					break;
 			}
@@ -301,8 +298,7 @@ namespace torneTec.HostCoreServer.LayoutEngine
 				{
 					try
 					{
-						string formattedString = (string) formattingMethod.Invoke(null, new object[] {value});
-						value = formattedString;
+						value = (string) formattingMethod.Invoke(null, new object[] {value});
 					}
 					catch (Exception)
 					{
@@ -401,8 +397,7 @@ namespace torneTec.HostCoreServer.LayoutEngine
 			{
 				if (this.TryGetNextVariableInstance(variableString, out variableInstance))
 				{
-					string customString = variableInstance.Value;
-					variableString = variableString.Replace("{" + variableInstance.Variable.Id + "}", customString);
+					variableString = variableString.Replace("{" + variableInstance.Variable.Id + "}", variableInstance.Value);
 				}
 			} while (variableInstance != null);
 
