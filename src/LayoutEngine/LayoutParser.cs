@@ -103,8 +103,7 @@ namespace torneTec.HostCoreServer.LayoutEngine
                     // On top level no TranslationDomain element possible.
                     if (reader.Name == "TranslationDomain")
                     {
-                        string translationDomain = reader.ReadElementString().Trim();
-                        // Ignore.
+                        reader.ReadElementString(); // Ignore.
                     }
 
                     if (reader.Name == "HelpFile")
@@ -705,8 +704,7 @@ namespace torneTec.HostCoreServer.LayoutEngine
                     entry.ActionSource = ParseCustomAction(reader.ReadSubtree());
                     reader.Skip();
 
-                    DataModelSource sender = new DataModelSource(reader.GetAttribute("context"), reader.GetAttribute("path"));
-                    entry.Sender = sender;
+                    entry.Sender = new DataModelSource(reader.GetAttribute("context"), reader.GetAttribute("path"));
                     reader.Skip();
 
                     entries.Add(entry);
@@ -723,16 +721,16 @@ namespace torneTec.HostCoreServer.LayoutEngine
         private static TreeTypeRef ParseTreeTypeRef(XmlReader reader)
         {
             reader.Read(); // Start of TreeTypeRef
-            TreeTypeRef treeType = new TreeTypeRef(reader.GetAttribute("treeType"));
+            TreeTypeRef treeTypeRef = new TreeTypeRef(reader.GetAttribute("treeType"));
 
             reader.Read(); // First sub element of TreeTypeRef
             if (reader.Name == "Variables")
             {
-                treeType.Variables = ParseVariables(reader.ReadSubtree());
+                treeTypeRef.Variables = ParseVariables(reader.ReadSubtree());
                 reader.Skip();
             }
 
-            return treeType;
+            return treeTypeRef;
         }
 
         private TreeItemType ParseVirtualTreeItem(XmlReader reader)
@@ -770,17 +768,17 @@ namespace torneTec.HostCoreServer.LayoutEngine
         private void ParseTreeTypeMapping(XmlReader reader)
         {
             reader.Read(); // Start of TreeTypeMapping
-            TreeTypeMapping itemTypeMapping = new TreeTypeMapping(reader.GetAttribute("id"),
+            TreeTypeMapping treeTypeMapping = new TreeTypeMapping(reader.GetAttribute("id"),
                 reader.GetAttribute("treeType"));
             reader.Read(); // First sub element of TreeTypeMapping
 
             if (reader.Name == "ItemTypeMappings")
             {
-                itemTypeMapping.ItemTypeMappings = ParseItemTypeMappings(reader.ReadSubtree());
+                treeTypeMapping.ItemTypeMappings = ParseItemTypeMappings(reader.ReadSubtree());
                 reader.Skip();
             }
 
-            layout.TreeTypeMappings.Add(itemTypeMapping.Id, itemTypeMapping);
+            layout.TreeTypeMappings.Add(treeTypeMapping.Id, treeTypeMapping);
         }
 
         private static Dictionary<String, ItemTypeMapping> ParseItemTypeMappings(XmlReader reader)

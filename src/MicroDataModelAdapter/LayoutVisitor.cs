@@ -63,7 +63,7 @@ namespace torneTec.HostCoreServer.MicroDataModelAdapter
 		public void VisitProperty(IPropertyDefintion propertyDef)
 		{
 			IWorkingValue workingValue = propertyDef.WorkingValue;
-			object translation = adapter.Translate(workingValue, Translation.TranslatableProperty.Value);
+			object translation = adapter.Translate(workingValue, TranslatableProperty.Value);
 			string name = (string) adapter.Translate(workingValue, TranslatableProperty.Label);
 			string valueString = translation as string;
 			if (valueString == null)
