@@ -252,7 +252,7 @@ namespace torneTec.HostCoreServer.SignalChainAutomation
                     foreach (ITreeItem subTreeItem in treeItem.SubTreeItems)
                     {
                         if (subTreeItem is IAdapterPlugin &&
-                            IsRoot(Tuple.GetPair((ITreeItem)subTreeItem, (IAdapterPlugin)subTreeItem)))
+                            IsRoot(Tuple.GetPair(subTreeItem, (IAdapterPlugin)subTreeItem)))
                         {
                             continue;
                         }

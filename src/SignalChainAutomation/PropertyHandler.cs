@@ -247,7 +247,7 @@ namespace torneTec.HostCoreServer.SignalChainAutomation
 				}
 				if (set)
 				{
-					set = (workingValue.Check() == CheckResultCode.rsError) ? false : true;
+					set = workingValue.Check() != CheckResultCode.rsError;
 				}
 			}
 			return set;
@@ -261,7 +261,7 @@ namespace torneTec.HostCoreServer.SignalChainAutomation
 			foreach (IWorkingElement workingElement in workingContexts.Values)
 			{
 				CheckResultCode resultCode = workingElement.Check();
-				commit = commit && resultCode == CheckResultCode.rsOk ? true : false;
+				commit = commit && resultCode == CheckResultCode.rsOk;
 				if (workingElement.LastCheckResult != null)
 				{
 					results.AddRange(workingElement.LastCheckResult);

@@ -107,9 +107,9 @@ namespace torneTec.HostCoreServer.SignalChainAutomation
 
         private static void Parse(string file)
         {
-            using (var sr = new System.IO.StreamReader(file))
+            using (var sr = new StreamReader(file))
             {
-                var document = System.Xml.Linq.XDocument.Load(sr);
+                var document = XDocument.Load(sr);
                 var propertiesElement = document.Element(Xml.AutomationProperties.Element);
                 if (propertiesElement != null)
                 {
@@ -258,7 +258,7 @@ namespace torneTec.HostCoreServer.SignalChainAutomation
                                     if (!string.IsNullOrEmpty(expectedValue))
                                     {
                                         var val = element as IConsistentValue;
-                                        if (!(val != null) || !(Convert.ToString(val.Value) == expectedValue))
+                                        if (val == null || Convert.ToString(val.Value) != expectedValue)
                                         {
                                             return false;
                                         }
@@ -288,7 +288,7 @@ namespace torneTec.HostCoreServer.SignalChainAutomation
                                         if (!string.IsNullOrEmpty(expectedValue))
                                         {
                                             var val = element as IConsistentValue;
-                                            if (!(val != null) || !(Convert.ToString(val.Value) == expectedValue))
+                                            if (val == null || Convert.ToString(val.Value) != expectedValue)
                                             {
                                                 return false;
                                             }
@@ -440,8 +440,8 @@ namespace torneTec.HostCoreServer.SignalChainAutomation
         {
             if (vector.GetType().IsArray)
             {
-                var array = (System.Array)vector;
-                System.Array result = null;
+                var array = (Array)vector;
+                Array result = null;
                 for (int i = 0; i < array.Length; i++)
                 {
                     var value = array.GetValue(i);
@@ -450,18 +450,18 @@ namespace torneTec.HostCoreServer.SignalChainAutomation
                     if (result == null)
                     {
                         var type = convertedValue.GetType();
-                        result = System.Array.CreateInstance(type, array.Length);
+                        result = Array.CreateInstance(type, array.Length);
                     }
                     else if (convertedValue != null && !result.GetType().GetElementType().IsInstanceOfType(convertedValue))
                     {
                         // values of different types: keep them side by side
                         var values = new object[array.Length];
-                        System.Array.Copy(result, values, i);
+                        Array.Copy(result, values, i);
                         result = values;
                     }
                     result.SetValue(convertedValue, i);
                 }
-                return result ?? System.Array.CreateInstance(array.GetType().GetElementType(), 0);
+                return result ?? Array.CreateInstance(array.GetType().GetElementType(), 0);
             }
             throw new NotImplementedException();
         }
