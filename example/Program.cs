@@ -1,4 +1,4 @@
-// Example: does the host server's part with the stand-in host (stubs/) and runs the jobs of the signal chain part.
+// Example: does the host server's part with the stand-in host (stubs/) and runs the layout engine, the adapters and the plug-ins of src/.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -58,19 +58,19 @@ namespace Example
             supply1.HwRequirements.ChannelRoles.Add("Supply 1/Out", new ChannelRole("Out", new Dictionary<string, string> { { "High", "Out+" } }));
             resources.Map(used, new ChannelRequest("Supply 1/Out"), supply1);
 
-            // job 3: the SignalChain data-access adapter, read through the registered tree and properties
+            // the SignalChain data-access adapter, read through the registered tree and properties
             DataAccessService service = new DataAccessService();
             SignalChainAdapter adapter = new SignalChainAdapter(service, service, configuration);
             IEntityBase root = adapter.UpdateTopology(configuration);
             Console.WriteLine("SignalChain tree:");
             PrintEntities(service, root, 1);
 
-            // job 2: the micro data model of a function block
+            // the micro data model of a function block
             Console.WriteLine();
             Console.WriteLine("Structured data of " + supply1.Name + ":");
             PrintElement(new torneTec.HostCoreServer.MicroDataModelAdapter.Adapter(supply1).GetStructuredData(), 1);
 
-            // job 4: automation of a block and of a port
+            // automation of a block and of a port
             SignalChainAutomationAdapter automation = new SignalChainAutomationAdapter();
             Console.WriteLine();
             PrintAutomation(automation, supply1);
@@ -82,7 +82,7 @@ namespace Example
             Console.WriteLine("Set Voltage=30, Mode=Maybe: " + automation.SetValues(supply1, refused));
             PrintAutomation(automation, supply1);
 
-            // job 5 (and 1): the translator plug-ins name the tree items and categories of a layout
+            // the layout engine and the translator plug-ins name the tree items and categories of a layout
             Console.WriteLine();
             Console.WriteLine("Names of FunctionBlock.layout for " + supply1.Name + ":");
             Dictionary<string, IWorkingElement> data = supply1.Contexts.ToDictionary(context => context.Key, context => context.Value.CreateWorking());
