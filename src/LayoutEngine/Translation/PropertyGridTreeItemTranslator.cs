@@ -21,14 +21,14 @@ namespace torneTec.HostCoreServer.LayoutEngine.Translation
         
         protected override IList<string> ResolveResourceFilenames(object entity, string domain)
         {
-            var treeItemTypeEntry = entity as TreeItemDefinition;
-            return new List<string>(2) { treeItemTypeEntry.Resource, domain };   // TreeItem*
+            var treeItemDefinition = entity as TreeItemDefinition;
+            return new List<string>(2) { treeItemDefinition.Resource, domain };   // TreeItem*
         }
 
         protected override Dictionary<object, string> GetEntityKeys(object entity, TranslatableProperty property)
         {
-            var treeItemTypeEntry = entity as TreeItemDefinition;
-            if (treeItemTypeEntry == null)
+            var treeItemDefinition = entity as TreeItemDefinition;
+            if (treeItemDefinition == null)
             {
                 throw new NotSupportedException("Entity '" + entity + "' is not supported by this TranslatorPlugin");
             }
@@ -40,21 +40,21 @@ namespace torneTec.HostCoreServer.LayoutEngine.Translation
             switch (property)
             {
                 case TranslatableProperty.Name:
-                    key = treeItemTypeEntry.Name;
-                    dictionary.Add(treeItemTypeEntry.Name, key);
+                    key = treeItemDefinition.Name;
+                    dictionary.Add(treeItemDefinition.Name, key);
                     break;
                 case TranslatableProperty.Description:
-                    if (!string.IsNullOrEmpty(treeItemTypeEntry.DescriptionKey))
+                    if (!string.IsNullOrEmpty(treeItemDefinition.DescriptionKey))
                     {
-                        key = treeItemTypeEntry.DescriptionKey;
-                        dictionary.Add(treeItemTypeEntry.DescriptionKey, key);
+                        key = treeItemDefinition.DescriptionKey;
+                        dictionary.Add(treeItemDefinition.DescriptionKey, key);
                     }
                     break;
                 case TranslatableProperty.Icon:
-                    if (!string.IsNullOrEmpty(treeItemTypeEntry.IconKey))
+                    if (!string.IsNullOrEmpty(treeItemDefinition.IconKey))
                     {
-                        key = treeItemTypeEntry.IconKey;
-                        dictionary.Add(treeItemTypeEntry.IconKey, key);
+                        key = treeItemDefinition.IconKey;
+                        dictionary.Add(treeItemDefinition.IconKey, key);
                     }
                     break;
                 default:
@@ -73,8 +73,8 @@ namespace torneTec.HostCoreServer.LayoutEngine.Translation
         /// <param name="tc">not used for tree item translation</param>
         protected override object GetDefaultReturnValue(object entity, TranslatableProperty property, object value, string domain, ITranslationContext tc)
         {
-            var treeItemTypeEntry = entity as TreeItemDefinition;
-            if (treeItemTypeEntry == null)
+            var treeItemDefinition = entity as TreeItemDefinition;
+            if (treeItemDefinition == null)
             {
                 throw new NotSupportedException("Entity '" + entity + "' is not supported by this TranslatorPlugin");
             }
@@ -82,7 +82,7 @@ namespace torneTec.HostCoreServer.LayoutEngine.Translation
             switch (property)
             {
                 case TranslatableProperty.Name:
-                    return treeItemTypeEntry.Name;
+                    return treeItemDefinition.Name;
                 case TranslatableProperty.Description:
                     return string.Empty;
                 case TranslatableProperty.Icon:
